@@ -1,0 +1,9 @@
+namespace CommonLib.DataTransferObject
+{
+    /// <summary>
+    /// A remote connection to a virtual machine.
+    /// </summary>
+    public class DTORemoteConnection
+    {
+    }
+}

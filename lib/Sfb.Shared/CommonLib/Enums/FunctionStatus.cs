@@ -1,0 +1,33 @@
+namespace CommonLib.Enums
+{
+    /// <summary>
+    /// The state of a function (mode) of an order.
+    /// </summary>
+    public enum FunctionStatus
+    {
+        /// <summary>
+        /// The function can be used.
+        /// </summary>
+        Enabled,
+
+        /// <summary>
+        /// The same state as <see cref="Enabled"/>.
+        /// </summary>
+        Available = Enabled,
+
+        /// <summary>
+        /// The function is shown but cannot be used.
+        /// </summary>
+        Disabled,
+
+        /// <summary>
+        /// The function is not shown.
+        /// </summary>
+        Hidden,
+
+        /// <summary>
+        /// The same state as <see cref="Hidden"/>.
+        /// </summary>
+        Suppressed = Hidden
+    }
+}
