@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.ExceptionServices;
 using System.Windows;
@@ -12,10 +14,12 @@ using Sfb.Configuration.Ext;
 namespace CommonWPFLib.ModelView.ViewModels
 {
     /// <summary>
-    /// The base of all view models. The offline, USB and VC runtime states are shared by all view models.
+    /// The base of all view models. The offline, USB and VC runtime states are shared by all view models, and a change of one is announced by each of them.
     /// </summary>
     public class BaseViewModel : INotifyPropertyChanged
     {
+        private static readonly List<WeakReference<BaseViewModel>> Instances = new List<WeakReference<BaseViewModel>>();
+
         private static bool isOfflineMode;
 
         private static bool isOfflineUsbMode;
@@ -33,13 +37,17 @@ namespace CommonWPFLib.ModelView.ViewModels
         /// </summary>
         public BaseViewModel()
         {
+            lock (Instances)
+            {
+                Instances.Add(new WeakReference<BaseViewModel>(this));
+            }
         }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="BaseViewModel"/> class.
         /// </summary>
         /// <param name="controller">The controller.</param>
-        public BaseViewModel(IController controller)
+        public BaseViewModel(IController controller) : this()
         {
             this.Controller = controller;
         }
@@ -66,7 +74,7 @@ namespace CommonWPFLib.ModelView.ViewModels
             set
             {
                 isOfflineMode = value;
-                this.OnPropertyChanged(() => this.IsOfflineMode);
+                OnSharedStateChanged(nameof(this.IsOfflineMode));
             }
         }
 
@@ -79,7 +87,7 @@ namespace CommonWPFLib.ModelView.ViewModels
             set
             {
                 isOfflineUsbMode = value;
-                this.OnPropertyChanged(() => this.IsOfflineUsbMode);
+                OnSharedStateChanged(nameof(this.IsOfflineUsbMode));
             }
         }
 
@@ -92,7 +100,7 @@ namespace CommonWPFLib.ModelView.ViewModels
             set
             {
                 isVcRuntimePresent = value;
-                this.OnPropertyChanged(() => this.IsVcRuntimePresent);
+                OnSharedStateChanged(nameof(this.IsVcRuntimePresent));
             }
         }
 
@@ -202,13 +210,39 @@ namespace CommonWPFLib.ModelView.ViewModels
         /// <param name="onUiThread">if set to <c>true</c> the event is raised on the UI thread; <c>false</c> raises it on the calling thread (frequent updates).</param>
         protected void OnPropertyChanged<T>(Expression<Func<T>> property, bool onUiThread = true)
         {
+            this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name, onUiThread);
+        }
+
+        /// <summary>
+        /// Announces the change of a state shared by all view models on every view model still alive.
+        /// </summary>
+        /// <param name="propertyName">The name of the property.</param>
+        private static void OnSharedStateChanged(string propertyName)
+        {
+            List<BaseViewModel> viewModels;
+            lock (Instances)
+            {
+                Instances.RemoveAll(reference => !reference.TryGetTarget(out _));
+                viewModels = Instances.Select(reference => reference.TryGetTarget(out var viewModel) ? viewModel : null)
+                    .Where(viewModel => viewModel != null)
+                    .ToList();
+            }
+
+            foreach (var viewModel in viewModels)
+            {
+                viewModel.RaisePropertyChanged(propertyName, true);
+            }
+        }
+
+        private void RaisePropertyChanged(string propertyName, bool onUiThread)
+        {
             var handler = this.PropertyChanged;
             if (handler == null)
             {
                 return;
             }
 
-            var args = new PropertyChangedEventArgs(((MemberExpression)property.Body).Member.Name);
+            var args = new PropertyChangedEventArgs(propertyName);
             var dispatcher = Application.Current?.Dispatcher;
             if (onUiThread && dispatcher != null && !dispatcher.CheckAccess())
             {

@@ -1,6 +1,4 @@
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using CommonWPFLib.Components.CommonControls;
 using CommonWPFLib.ModelView.ViewModels;
 
@@ -19,16 +17,6 @@ namespace CommonWPFLib.ModelView.Views
         {
             this.InitializeComponent();
             WindowCloseButton.RunCloseCommand(this);
-
-            // The offline mode is switched on the login's view model; the list's view model shares the state but
-            // does not announce it, so it is read again whenever the list is shown.
-            this.IsVisibleChanged += (sender, e) =>
-            {
-                if (this.IsVisible)
-                {
-                    BindingOperations.GetBindingExpression(this.offlineFolder, VisibilityProperty)?.UpdateTarget();
-                }
-            };
         }
 
         /// <summary>
