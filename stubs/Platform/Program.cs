@@ -1,5 +1,6 @@
 // STAND-IN: the Jalvino platform (web services, VncProxy with its gateway, VTK host API) for local runs and tests.
 using System;
+using System.IO;
 
 namespace Sfb.Stubs.Platform
 {
@@ -11,11 +12,18 @@ namespace Sfb.Stubs.Platform
         /// <summary>
         /// The entry point.
         /// </summary>
-        /// <param name="args">The data folder (default: the Data folder beside the program).</param>
+        /// <param name="args">The data folder (default: the Data folder beside the program), then the address of the platform's
+        /// web services (default: the address in the data folder's Platform.xml).</param>
         public static void Main(string[] args)
         {
+            var dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+            var platform = new PlatformHost(dataFolder, args.Length > 1 ? args[1] : null);
+            platform.Start();
+            Console.WriteLine($"Platform web services: {platform.Address}");
+
             Console.WriteLine("Press Enter to stop.");
             Console.ReadLine();
+            platform.Stop();
         }
     }
 }
