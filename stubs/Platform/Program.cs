@@ -14,8 +14,15 @@ namespace Sfb.Stubs.Platform
         /// <param name="args">The data folder (default: the Data folder beside the program).</param>
         public static void Main(string[] args)
         {
+            var vm = Vm.VmSettings.FromAppSettings();
+            var vncProxy = new VncProxy.VncProxyService(vm);
+            var vtkHost = new Vtk.VtkHostApi(vm);
+            vncProxy.Start();
+            vtkHost.Start();
             Console.WriteLine("Press Enter to stop.");
             Console.ReadLine();
+            vtkHost.Stop();
+            vncProxy.Stop();
         }
     }
 }
