@@ -239,7 +239,7 @@ namespace Sfb.Shared.RfbUtil
             {
                 des.Mode = CipherMode.ECB;
                 des.Padding = PaddingMode.None;
-                using (var encryptor = des.CreateEncryptor(key, null))
+                using (var encryptor = des.CreateEncryptor(key, new byte[8]))
                 {
                     return encryptor.TransformFinalBlock(challenge, 0, challenge.Length);
                 }
