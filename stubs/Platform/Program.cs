@@ -18,11 +18,18 @@ namespace Sfb.Stubs.Platform
         {
             var dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
             var platform = new PlatformHost(dataFolder, args.Length > 1 ? args[1] : null);
+            var vm = Vm.VmSettings.FromAppSettings();
+            var vncProxy = new VncProxy.VncProxyService(vm);
+            var vtkHost = new Vtk.VtkHostApi(vm);
             platform.Start();
+            vncProxy.Start();
+            vtkHost.Start();
             Console.WriteLine($"Platform web services: {platform.Address}");
 
             Console.WriteLine("Press Enter to stop.");
             Console.ReadLine();
+            vtkHost.Stop();
+            vncProxy.Stop();
             platform.Stop();
         }
     }
