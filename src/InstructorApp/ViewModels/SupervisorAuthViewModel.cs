@@ -3,7 +3,6 @@ using System.Text;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using CommonLib.DataObject;
 using CommonLib.DataTransferObject;
 using CommonWPFLib.ModelView.Controller;
 using CommonWPFLib.ModelView.ViewModels;

@@ -19,7 +19,6 @@ using CommonWPFLib.ModelView.Helper;
 using CommonWPFLib.ModelView.ViewModels;
 using CommonWPFLib.Windows;
 using Sfb.Shared.Logging;
-using Touchless.Vision;
 using Touchless.Vision.Camera;
 using Touchless.Vision.Contracts;
 using Touchless.Vision.Service;

@@ -10,7 +10,6 @@ namespace Sfb.App.Client
     using Microsoft.Shell;
     using CommonWPFLib.Components.CommonControls;
     using CommonWPFLib.Windows;
-    using Sfb.Shared;
     using Sfb.Shared.Logging;
     using Sfb.Shared.Communication.Helper;
     using System.ServiceModel;

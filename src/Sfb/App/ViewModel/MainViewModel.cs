@@ -6,7 +6,6 @@ using CommonWPFLib.ModelView.Controller;
 using CommonWPFLib.ModelView.ViewModels;
 using CommonLib.Helper;
 using Sfb.VCloud;
-using Sfb.Configuration;
 using Sfb.Configuration.Ext;
 using Sfb.Shared.RfbUtil;
 using Sfb.Shared.Logging;
@@ -17,7 +16,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Threading;
 using System.Windows.Forms;
-using Sfb.VCourseInterop.WebClient;
 using Sfb.Shared.Common;
 using Sfb.Shared.VesselTraining;
 

@@ -13,7 +13,6 @@ namespace Sfb.App.ViewModel
     using CommonWPFLib.ModelView.Controller;
     using CommonWPFLib.ModelView.Helper;
     using CommonWPFLib.ModelView.ViewModels;
-    using Sfb.Shared;
     using Sfb.Shared.Logging;
     using Sfb.Shared.RfbUtil;
     using Sfb.Shared.VncProxy;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
-using CommonWPFLib.ModelView;
 using CommonWPFLib.Windows;
 using InstructorApp;
 

@@ -346,7 +346,7 @@ public List<OrderData> SelectedUsersCourses
 
     var targetData = OfflineUsers.FirstOrDefault(os => os.User.Username.Equals(sourceData.User.Username, StringComparison.InvariantCultureIgnoreCase));
     
-    if (sourceData == null)
+    if (targetData == null)
     {
       HandleError("No corresponding User Data found in the datastore while syncronization");
       return;
