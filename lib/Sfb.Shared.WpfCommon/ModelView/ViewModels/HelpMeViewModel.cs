@@ -210,7 +210,7 @@ namespace CommonWPFLib.ModelView.ViewModels
                 }
                 catch (Exception e)
                 {
-                    CallBack(() => throw new InvalidOperationException("The support request could not be sent.", e));
+                    CallBack(() => throw e);
                 }
             })
             { IsBackground = true, Name = "SendHelpdeskTicketThread" }.Start();
