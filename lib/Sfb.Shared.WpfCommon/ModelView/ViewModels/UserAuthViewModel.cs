@@ -137,9 +137,13 @@ namespace CommonWPFLib.ModelView.ViewModels
         });
 
         /// <summary>
-        /// Gets the command that switches to the selected camera.
+        /// Gets the command that switches to the selected camera, at the same rate.
         /// </summary>
-        public ICommand ChangeCameraCommand => new DelegateCommand(this.ChangeCamera);
+        public ICommand ChangeCameraCommand => new DelegateCommand(() =>
+        {
+            this.FPS = CameraFps;
+            this.ChangeCamera();
+        });
 
         /// <summary>
         /// Gets or sets the pictures a second the webcam is shown at.
