@@ -191,6 +191,7 @@ namespace InstructorApp {
 
 			SideBarControl.Expand();
 
+			Application.Current.MainWindow = this;
 			WindowHelper.Instance.MainWindow = this;
 			WindowHelper.Instance.MainWindowHandle = WindowManagerHelper.WindowToHandle(this);
 			WindowHelper.Instance.FrameBufferPresenter = frameBufferPresenter;
