@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Sfb.Shared.Logging;
 using Sfb.Shared.VncProxy;
 
@@ -15,7 +16,8 @@ namespace Sfb.Shared.RfbUtil
     /// <summary>
     /// An RFB 3.8 (VNC) client. It connects to the server directly or through the gateway, keeps the remote screen in a
     /// 32-bit frame buffer shown by <see cref="FrameBufferModel"/>, and sends keys and the presenter's mouse to the server.
-    /// The connection runs on a background thread, where <see cref="Connected"/> and <see cref="Disconnected"/> are raised.
+    /// The connection runs on a background thread, where <see cref="Connected"/> is raised; <see cref="Disconnected"/> is raised
+    /// on the presenter's thread, as its handlers change windows.
     /// </summary>
     public class VncHelper : IDisposable
     {
@@ -119,7 +121,7 @@ namespace Sfb.Shared.RfbUtil
             if (client != null)
             {
                 client.Close();
-                this.Disconnected?.Invoke(this, EventArgs.Empty);
+                this.RaiseDisconnected();
             }
         }
 
@@ -374,7 +376,7 @@ namespace Sfb.Shared.RfbUtil
                 client.Close();
                 if (current)
                 {
-                    this.Disconnected?.Invoke(this, EventArgs.Empty);
+                    this.RaiseDisconnected();
                 }
             }
         }
@@ -543,6 +545,27 @@ namespace Sfb.Shared.RfbUtil
 
                 this.Write(net, UpdateRequest(true, width, height));
             }
+        }
+
+        /// <summary>
+        /// Raises <see cref="Disconnected"/> on the presenter's thread (at once when called there; nothing after the application
+        /// has shut down); without a presenter on the calling thread.
+        /// </summary>
+        private void RaiseDisconnected()
+        {
+            if (this.FrameBufferModel == null)
+            {
+                this.Disconnected?.Invoke(this, EventArgs.Empty);
+                return;
+            }
+
+            InvokeOnPresenter(this.FrameBufferModel, () => this.Disconnected?.Invoke(this, EventArgs.Empty));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void InvokeOnPresenter(IFrameBufferViewModel model, Action action)
+        {
+            model.FrameBufferPresenter.Dispatcher.Invoke(DispatcherPriority.Send, action);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
