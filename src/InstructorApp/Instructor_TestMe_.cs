@@ -79,6 +79,7 @@ namespace InstructorApp
                 this.Log.Trace("Shutdown Stage reached, clearing resources");
                 if (this.mainViewModel != null)
                 {
+                    this.IsDisconnecting = true;
                     this.mainViewModel.Disconnect(true, () =>
                     {
                         if (backupTimer != null)
