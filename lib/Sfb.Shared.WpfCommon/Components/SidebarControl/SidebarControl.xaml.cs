@@ -98,21 +98,18 @@ namespace CommonWPFLib.Components.SidebarControl
         }
 
         /// <summary>
-        /// Shows a control in the content area.
+        /// Shows a control (the virtual machine's controls) below the content area; it stays while the content area changes.
         /// </summary>
         /// <param name="content">The control.</param>
         public void SetContentControl(UIElement content)
         {
             this.contentHost.Content = content;
-            this.ShowContent(this.contentHost);
         }
 
         private void ShowContent(UIElement shown)
         {
-            foreach (UIElement element in new UIElement[] { this.courseContent, this.contentText, this.contentHost })
-            {
-                element.Visibility = element == shown ? Visibility.Visible : Visibility.Collapsed;
-            }
+            this.courseContent.Visibility = shown == this.courseContent ? Visibility.Visible : Visibility.Collapsed;
+            this.contentText.Visibility = shown == this.contentText ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void CollapseButton_Click(object sender, RoutedEventArgs e) => this.Collapse();
