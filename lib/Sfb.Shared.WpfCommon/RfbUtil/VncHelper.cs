@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Sfb.Shared.Logging;
 using Sfb.Shared.VncProxy;
 
@@ -15,7 +16,8 @@ namespace Sfb.Shared.RfbUtil
     /// <summary>
     /// An RFB 3.8 (VNC) client. It connects to the server directly or through the gateway, keeps the remote screen in a
     /// 32-bit frame buffer shown by <see cref="FrameBufferModel"/>, and sends keys and the presenter's mouse to the server.
-    /// The connection runs on a background thread, where <see cref="Connected"/> and <see cref="Disconnected"/> are raised.
+    /// The connection runs on a background thread, where <see cref="Connected"/> is raised; <see cref="Disconnected"/> is raised on
+    /// the dispatcher of the thread that created the client (the UI thread), as its handlers change the windows.
     /// </summary>
     public class VncHelper : IDisposable
     {
@@ -26,6 +28,9 @@ namespace Sfb.Shared.RfbUtil
         private readonly object sync = new object();
 
         private readonly object writeSync = new object();
+
+        /// <summary>The dispatcher of the creating thread; <c>null</c> where that thread has none.</summary>
+        private readonly Dispatcher dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
 
         /// <summary>The socket of the current connection; replaced by Connect, cleared by Disconnect.</summary>
         private TcpClient tcp;
@@ -119,7 +124,7 @@ namespace Sfb.Shared.RfbUtil
             if (client != null)
             {
                 client.Close();
-                this.Disconnected?.Invoke(this, EventArgs.Empty);
+                this.OnDisconnected();
             }
         }
 
@@ -310,6 +315,21 @@ namespace Sfb.Shared.RfbUtil
             }
         }
 
+        /// <summary>
+        /// Raises <see cref="Disconnected"/> on the creating thread's dispatcher, at once when called there or without one.
+        /// </summary>
+        private void OnDisconnected()
+        {
+            if (this.dispatcher == null || this.dispatcher.CheckAccess())
+            {
+                this.Disconnected?.Invoke(this, EventArgs.Empty);
+            }
+            else
+            {
+                this.dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => this.Disconnected?.Invoke(this, EventArgs.Empty)));
+            }
+        }
+
         private void Run(TcpClient client)
         {
             object display = null;
@@ -374,7 +394,7 @@ namespace Sfb.Shared.RfbUtil
                 client.Close();
                 if (current)
                 {
-                    this.Disconnected?.Invoke(this, EventArgs.Empty);
+                    this.OnDisconnected();
                 }
             }
         }

@@ -15,8 +15,9 @@ namespace Sfb.Stubs.Platform.Vtk
     /// <summary>
     /// An HttpListener at <see cref="VmSettings.VtkApiUrl"/> taking POSTs of VtkVmRequest JSON:
     /// vm/request answers Ready=false until the machine's VNC port accepts a connection, then its address, port,
-    /// password and cursor flag, and keeps the machine for the prefixes; vm/keepalive and vm/disconnect (Release drops
-    /// the machine) answer 404 for prefixes without a machine.
+    /// password and cursor flag, and keeps the machine for the prefixes; vm/keepalive answers Ready=false for prefixes without
+    /// a machine (the client keeps alive from entering the course on, before it requests one); vm/disconnect (Release drops
+    /// the machine) answers 404 for them.
     /// </summary>
     public class VtkHostApi
     {
@@ -131,7 +132,7 @@ namespace Sfb.Stubs.Platform.Vtk
         }
 
         /// <summary>
-        /// Keepalive, or disconnect (which drops the machine on Release); null for prefixes without a machine.
+        /// Keepalive, or disconnect (which drops the machine on Release); for prefixes without a machine not ready, or null to disconnect.
         /// </summary>
         private VtkVmResponse Touch(VtkVmRequest request, bool disconnect)
         {
@@ -140,7 +141,7 @@ namespace Sfb.Stubs.Platform.Vtk
             {
                 if (!this.machines.ContainsKey(key))
                 {
-                    return null;
+                    return disconnect ? null : new VtkVmResponse { Ready = false, Message = "No virtual machine is requested for " + key };
                 }
 
                 if (disconnect && request.Release)

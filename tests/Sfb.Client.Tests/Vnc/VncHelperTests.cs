@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Sfb.Shared.RfbUtil;
 using Sfb.Shared.VncProxy;
 using Xunit;
@@ -131,6 +132,34 @@ namespace Sfb.Client.Tests.Vnc
                 vnc.Disconnect();
             }
 
+            listener.Stop();
+        }
+
+        [Fact]
+        public void DroppedLinkIsReportedOnTheDispatcherThatMadeTheClient()
+        {
+            // The handlers of Disconnected (the automatic reconnect) change windows, so they must run on the UI thread.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var reported = new ManualResetEventSlim();
+            Thread reportedOn = null;
+            var ui = new Thread(() =>
+            {
+                var dispatcher = Dispatcher.CurrentDispatcher; // made before the client, as on the UI thread
+                var vnc = Client(((IPEndPoint)listener.LocalEndpoint).Port, null, new ManualResetEventSlim(), new ManualResetEventSlim());
+                vnc.Disconnected += (s, e) =>
+                {
+                    reportedOn = Thread.CurrentThread;
+                    reported.Set();
+                };
+                vnc.Connect();
+                Dispatcher.Run();
+            }) { IsBackground = true };
+            ui.Start();
+
+            listener.AcceptTcpClient().Close();
+            Assert.True(reported.Wait(10000));
+            Assert.Same(ui, reportedOn);
             listener.Stop();
         }
 

@@ -27,7 +27,8 @@ namespace Sfb.Client.Tests.Vnc
                 Assert.Equal(("localhost", vm.VncPort, "pw", true), await client.RequestVmAsync("learner", 3, "sw", "pub"));
                 await client.KeepaliveVirtualMachine("learner", "sw", "pub");
                 await client.DisconnectVirtualMachine("sw", "pub", true);
-                var gone = await Assert.ThrowsAnyAsync<System.Exception>(() => client.KeepaliveVirtualMachine("learner", "sw", "pub"));
+                await client.KeepaliveVirtualMachine("learner", "sw", "pub");
+                var gone = await Assert.ThrowsAnyAsync<System.Exception>(() => client.DisconnectVirtualMachine("sw", "pub", true));
                 Assert.Contains("404", gone.Message);
             }
             finally
