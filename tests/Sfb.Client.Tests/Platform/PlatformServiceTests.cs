@@ -68,7 +68,7 @@ namespace Sfb.Client.Tests.Platform
             var course = WebServiceHelper.GetCourseContent(request);
             var lastStep = WebServiceHelper.GetLastStep(503);
 
-            Assert.Equal("localhost:8733/media", course.MediaServerAddress);
+            Assert.Equal("localhost:8735/media", course.MediaServerAddress);
             Assert.Equal(new[] { 113, 114 }, course.Children[0].Children[0].Children[0].Children.Select(s => s.ContentOid));
             Assert.Equal(new int?[] { 120, 121, 122, 123 }, new[] { lastStep.ModuleOid, lastStep.UnitOid, lastStep.ComponentOid, lastStep.StepOid });
             Assert.Null(WebServiceHelper.GetLastStep(-1));
