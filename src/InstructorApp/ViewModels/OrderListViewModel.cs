@@ -834,7 +834,7 @@ namespace InstructorApp.ViewModels
                             },
                             TrainingOid = currentOrder.Training.TrainingOid,
                             CourseStartDate = currentOrder.TrainingStartDate ?? DateTime.UtcNow,
-                            PeriodDurationDays = (int)(license.LicenseEndDate.Date - DateTime.UtcNow).TotalDays + 1,
+                            PeriodDurationDays = (int)(license.LicenseEndDate.Date - (currentOrder.TrainingStartDate ?? DateTime.UtcNow)).TotalDays + 1,
                             TestMe =
                                 File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                                                          "Sfb.Tools.OfflineTestMe.exe"))
