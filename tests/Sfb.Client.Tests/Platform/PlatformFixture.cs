@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using Sfb.Client.Tests.Vnc;
 using Sfb.Stubs.Platform;
 
 namespace Sfb.Client.Tests.Platform
@@ -13,20 +12,11 @@ namespace Sfb.Client.Tests.Platform
     {
         public PlatformFixture()
         {
-            this.Host = new PlatformHost(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"), $"http://localhost:{FreePort()}/Platform");
+            this.Host = new PlatformHost(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"), $"http://localhost:{XvncServer.FreePort()}/Platform");
             this.Host.Start();
         }
 
         public PlatformHost Host { get; }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         public void Dispose()
         {

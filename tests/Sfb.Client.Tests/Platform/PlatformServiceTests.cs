@@ -4,6 +4,7 @@ using System.ServiceModel;
 using System.ServiceModel.Security;
 using CommonLib.DataTransferObject;
 using CommonLib.Enums;
+using Sfb.Client.Tests.Vnc;
 using Sfb.Configuration.Ext;
 using Sfb.Shared.Communication;
 using Sfb.Shared.Communication.Helper;
@@ -121,7 +122,7 @@ namespace Sfb.Client.Tests.Platform
         [Fact]
         public void UnreachableServerGivesNoServerTime()
         {
-            PlatformConfig.CustomerService.ServerAddress = $"http://localhost:{PlatformFixture.FreePort()}/Platform";
+            PlatformConfig.CustomerService.ServerAddress = $"http://localhost:{XvncServer.FreePort()}/Platform";
 
             Assert.Null(WebServiceHelper.GetServerTime());
         }
