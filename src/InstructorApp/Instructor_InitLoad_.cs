@@ -204,10 +204,10 @@ namespace InstructorApp
 
         private string x32VlcDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "VideoLAN", "VLC");
         private string x64VlcDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "VideoLAN", "VLC");
-        private const string x64VlcUri = "https://get.videolan.org/vlc/2.1.5/win64/vlc-2.1.5-win64.exe";
-        private const string x32VlcUri = "https://get.videolan.org/vlc/2.1.5/win32/vlc-2.1.5-win32.exe";
-        private const string x64VlcFile = "vlc-2.1.5-win64.exe";
-        private const string x32VlcFile = "vlc-2.1.5-win32.exe";
+        private const string x64VlcUri = "https://get.videolan.org/vlc/3.0.21/win64/vlc-3.0.21-win64.exe";
+        private const string x32VlcUri = "https://get.videolan.org/vlc/3.0.21/win32/vlc-3.0.21-win32.exe";
+        private const string x64VlcFile = "vlc-3.0.21-win64.exe";
+        private const string x32VlcFile = "vlc-3.0.21-win32.exe";
         private const string vlcLibDll = @"\libvlc.dll";
         private const string Lib_FOLDER_LOCATION = "Lib";
 
