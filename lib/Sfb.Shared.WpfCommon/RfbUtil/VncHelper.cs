@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -137,7 +138,8 @@ namespace Sfb.Shared.RfbUtil
         }
 
         /// <summary>
-        /// Sends a key press or release. <see cref="Key.System"/> is Alt; keys without an X keysym are not sent.
+        /// Sends a key press or release. <see cref="Key.System"/> is Alt; a key that types a character and is not a letter sends
+        /// that character's keysym (on Windows); keys without an X keysym are not sent.
         /// </summary>
         /// <param name="pressed"><c>true</c> for a press, <c>false</c> for a release.</param>
         /// <param name="key">The key.</param>
@@ -175,7 +177,7 @@ namespace Sfb.Shared.RfbUtil
 
             if (key >= Key.D0 && key <= Key.D9)
             {
-                return (uint)('0' + (key - Key.D0));
+                return OnWindows ? TypedKeySym(key, shift) : (uint)('0' + (key - Key.D0));
             }
 
             if (key >= Key.NumPad0 && key <= Key.NumPad9)
@@ -220,9 +222,36 @@ namespace Sfb.Shared.RfbUtil
                 case Key.Subtract: return 0xFFAD;
                 case Key.Decimal: return 0xFFAE;
                 case Key.Divide: return 0xFFAF;
-                default: return 0;
+                default: return OnWindows ? TypedKeySym(key, shift) : 0;
             }
         }
+
+        private static bool OnWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+        /// <summary>
+        /// The keysym of the character a key types with the keyboard layout in use and the shift state (a Latin-1 character is
+        /// its own keysym, another one 0x01000000 plus its code point); 0 for a key that types no single character.
+        /// </summary>
+        private static uint TypedKeySym(Key key, bool shift)
+        {
+            var keyState = new byte[256];
+            keyState[0x10] = (byte)(shift ? 0x80 : 0);
+            var text = new StringBuilder(4);
+
+            // Flag 4: leave the keyboard state (a pending dead key) as it is.
+            if (ToUnicodeEx((uint)KeyInterop.VirtualKeyFromKey(key), 0, keyState, text, text.Capacity, 4, GetKeyboardLayout(0)) != 1)
+            {
+                return 0;
+            }
+
+            return text[0] < 0x100 ? text[0] : 0x01000000u + text[0];
+        }
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetKeyboardLayout(uint threadId);
+
+        [DllImport("user32.dll")]
+        private static extern int ToUnicodeEx(uint virtualKey, uint scanCode, byte[] keyState, [Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder text, int textSize, uint flags, IntPtr layout);
 
         /// <summary>
         /// The VNC authentication answer: the challenge DES-encrypted with the password (8 bytes, each bit-reversed) as key.
