@@ -143,7 +143,7 @@ namespace Sfb.Stubs.Platform
             var training = this.Training(this.SignedIn(), request.Trainings[0].TrainingOid ?? -1);
             if (!this.IsPaid(training))
             {
-                throw new FaultException($"Payment pending: the course of training {training.TrainingOid} is not available yet.");
+                throw Failed($"Payment pending: the course of training {training.TrainingOid} is not available yet.");
             }
 
             var course = Clone(this.Course(training));
@@ -208,7 +208,7 @@ namespace Sfb.Stubs.Platform
         public DTOTest GetTestMeContent(int trainingOid, DTOCustomer customer, int? supervisorOid, byte[] referenceImage)
         {
             var user = this.SignedIn();
-            var test = this.Test(this.Training(user, trainingOid)) ?? throw new FaultException($"Training {trainingOid} has no test.");
+            var test = this.Test(this.Training(user, trainingOid)) ?? throw Failed($"Training {trainingOid} has no test.");
             lock (this.sync)
             {
                 var exam = new Exam { Test = test, ReferenceImage = referenceImage };
@@ -334,6 +334,11 @@ namespace Sfb.Stubs.Platform
             return new FaultException(new FaultReason(reason), new FaultCode(WebServiceHelper.RefusedFaultCode, WebServiceHelper.HeaderNamespace));
         }
 
+        private static FaultException Failed(string reason)
+        {
+            return new FaultException(new FaultReason(reason), new FaultCode("Failed", WebServiceHelper.HeaderNamespace));
+        }
+
         private PlatformUser SignedIn()
         {
             var headers = OperationContext.Current.IncomingMessageHeaders;
@@ -360,7 +365,7 @@ namespace Sfb.Stubs.Platform
         private TrainingDataMessage Training(PlatformUser user, int trainingOid)
         {
             return user.Trainings.FirstOrDefault(t => t.TrainingOid == trainingOid)
-                   ?? throw new FaultException($"Training {trainingOid} is not an order of {user.Customer.Principal}.");
+                   ?? throw Failed($"Training {trainingOid} is not an order of {user.Customer.Principal}.");
         }
 
         private CourseDataMessage Course(TrainingDataMessage training)

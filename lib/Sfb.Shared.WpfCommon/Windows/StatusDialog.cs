@@ -39,12 +39,12 @@ namespace CommonWPFLib.Windows
         /// <param name="message">The message.</param>
         /// <param name="caption">The title, also the subject of the ticket.</param>
         /// <param name="buttons">The buttons.</param>
-        /// <param name="controller">The controller that sends the ticket; without one (and in the VTK build) there is no "send error" button.</param>
+        /// <param name="controller">The controller that sends the ticket; without one with a signed-in customer (and in the VTK build) there is no "send error" button.</param>
         /// <returns><c>true</c> for Yes or OK, <c>false</c> for No, <c>null</c> when the box was closed otherwise.</returns>
         public static bool? ShowErrorDialog(Exception exception, string message, string caption, StatusBoxButtons buttons, IController controller)
         {
             Func<bool> sendError = null;
-            if (controller != null && !PlatformConfig.VtkBuild)
+            if (controller?.Customer != null && !PlatformConfig.VtkBuild)
             {
                 sendError = () => controller.SendHelpdeskTicket(LogLevel.Debug, caption,
                     message + Environment.NewLine + Environment.NewLine + exception, KayakoDepartment.ErrorReport) != null;

@@ -66,8 +66,9 @@ namespace Sfb.Shared.Offline
                     return false;
                 }
 
-                var device = $"VID_{license.DeviceVendorId}&PID_{license.DeviceProductId}";
-                if (!WmiHelper.GetUsbDriveDeviceIds().Any(id => id.IndexOf(device, StringComparison.OrdinalIgnoreCase) >= 0))
+                // A device id reads USB\VID_<vendor>&PID_<product>\<serial>; both ids are compared whole.
+                var device = new[] { $"VID_{license.DeviceVendorId}", $"PID_{license.DeviceProductId}" };
+                if (!WmiHelper.GetUsbDriveDeviceIds().Any(id => id.Split('\\', '&').Intersect(device, StringComparer.OrdinalIgnoreCase).Count() == 2))
                 {
                     this.Log.Warn($"Licence {this.licenseFile} refused: no connected USB drive has vendor id {license.DeviceVendorId} and product id {license.DeviceProductId}");
                     return false;

@@ -63,7 +63,7 @@ namespace Sfb.Client.Tests.Platform
                 MediaServers = { new MediaServiceDataMessage { ServerOid = 2 } },
                 Trainings = { new TrainingDataMessage { TrainingOid = 503, CourseData = new CourseDataMessage { ContentOid = 100 } } }
             };
-            Assert.Throws<FaultException>(() => WebServiceHelper.GetCourseContent(request));
+            Assert.StartsWith("Payment pending", Assert.Throws<FaultException>(() => WebServiceHelper.GetCourseContent(request)).Message);
 
             this.platform.Host.MarkPaid(503);
             var course = WebServiceHelper.GetCourseContent(request);
