@@ -143,7 +143,7 @@ namespace Sfb.App.Client
             if (ex == null && service?.InnerException != null)
                 ex = Type.GetType(service.InnerException.Type);
 
-            var exception = ex != null ? Activator.CreateInstance(ex) as Exception : e.Exception;
+            var exception = (ex?.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(ex) as Exception : null) ?? e.Exception;
 
             ExceptionMessage mes = null;
 

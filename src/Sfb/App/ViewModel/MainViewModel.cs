@@ -28,6 +28,8 @@ namespace Sfb.App.ViewModel
 
         private string userName;
         private string authToken;
+        private int courseOid;
+        private VmAllocationReason reason;
         private VncHelper vncHelper;
         private Thread keepAliveThread;
         private Thread checkStateVMThread;
@@ -100,6 +102,8 @@ namespace Sfb.App.ViewModel
         {
             if ( disposing )
             {
+                keepAliveThread?.Abort();
+                checkStateVMThread?.Abort();
                 if ( vncHelper != null )
                 {
                     vncHelper.Dispose();
@@ -149,6 +153,8 @@ namespace Sfb.App.ViewModel
         public void Connect( string userName, int courseOid, VmAllocationReason reason = VmAllocationReason.Offline )
         {
             this.userName = userName;
+            this.courseOid = courseOid;
+            this.reason = reason;
 
             RunClientAsync( () => client.AllocateVirtualMachineAsync( new VncProxyServiceMessage
             {
@@ -199,6 +205,7 @@ namespace Sfb.App.ViewModel
                 {
                     if ( ( res.VmStatus ?? VmProvisioningStatus.Error ) != VmProvisioningStatus.Error )
                     {
+                        authToken = res.AuthToken;
                         if ( checkStateVMThread == null )
                         {
                             StartCheckStateVM();
@@ -281,6 +288,12 @@ namespace Sfb.App.ViewModel
         {
             ProcessAsyncResult( e, ( result ) =>
             {
+                if ( result.Result.VmStatus == VmProvisioningStatus.Ready && checkStateVMThread != null )
+                {
+                    checkStateVMThread.Abort();
+                    checkStateVMThread = null;
+                    Connect( userName, courseOid, reason );
+                }
             }, true
             );
         }
@@ -355,7 +368,7 @@ namespace Sfb.App.ViewModel
 
                     client = new Sfb.App.Client.VncProxy.VncProxyServiceClient( "ProxyServiceEndpointRelease" );
                     client.ClientCredentials.UserName.UserName = userName;
-                    client.ClientCredentials.UserName.Password = userName;
+                    client.ClientCredentials.UserName.Password = PlatformConfig.Credentials.Password;
 
                     client.AllocateVirtualMachineCompleted += client_AllocateVirtualMachineCompleted;
                     client.DisconnectVirtualMachineCompleted += client_DisconnectVirtualMachineCompleted;
@@ -402,7 +415,7 @@ namespace Sfb.App.ViewModel
                             {
                                 Log.Trace( string.Format( "Executing CheckStateVM for user: {0}", userName ) );
 
-                                RunClientAsync( () => client.CheckVirtualMachine( new VncProxyServiceMessage
+                                RunClientAsync( () => client.CheckVirtualMachineAsync( new VncProxyServiceMessage
                                 {
                                     Username = userName,
                                     AuthToken = authToken
@@ -445,7 +458,7 @@ namespace Sfb.App.ViewModel
                             {
                                 Log.Trace( string.Format( "Executing Keepalive for user: {0}", userName ) );
 
-                                RunClientAsync( () => client.KeepaliveVirtualMachine( new VncProxyServiceMessage
+                                RunClientAsync( () => client.KeepaliveVirtualMachineAsync( new VncProxyServiceMessage
                                 {
                                     Username = userName,
                                     AuthToken = authToken

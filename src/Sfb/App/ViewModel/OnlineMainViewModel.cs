@@ -13,6 +13,7 @@ namespace Sfb.App.ViewModel
     using CommonWPFLib.ModelView.Controller;
     using CommonWPFLib.ModelView.Helper;
     using CommonWPFLib.ModelView.ViewModels;
+    using Sfb.Configuration.Ext;
     using Sfb.Shared.Logging;
     using Sfb.Shared.RfbUtil;
     using Sfb.Shared.VncProxy;
@@ -28,6 +29,8 @@ namespace Sfb.App.ViewModel
         /// </summary>
         private string _userName;
         private string _authToken;
+        private int _courseOid;
+        private VmAllocationReason _reason;
 
         private VncProxyServiceClient client;
         private Thread keepAliveThread;
@@ -77,6 +80,10 @@ namespace Sfb.App.ViewModel
         {
             if (disposing) //Disposing of managed Ressource
             {
+                // Stop Keepalive and State Check
+                keepAliveThread?.Abort();
+                checkStateVMThread?.Abort();
+
                 // Dispose VncHelper
                 if (vncHelper != null)
                 {
@@ -196,6 +203,8 @@ namespace Sfb.App.ViewModel
             string publisherPrefix, VmAllocationReason reason = VmAllocationReason.None)
         {
             _userName = userName;
+            _courseOid = courseOid;
+            _reason = reason;
 
             RunClientAsync(() =>
                 client.AllocateVirtualMachineAsync(new VncProxyServiceMessage()
@@ -284,7 +293,7 @@ namespace Sfb.App.ViewModel
 
                     client = new VncProxyServiceClient("ProxyServiceEndpointRelease");
                     client.ClientCredentials.UserName.UserName = _userName;
-                    client.ClientCredentials.UserName.Password = _userName;
+                    client.ClientCredentials.UserName.Password = PlatformConfig.Credentials.Password;
 
                     client.AllocateVirtualMachineCompleted +=
                         client_AllocateVirtualMachineCompleted;
@@ -382,7 +391,7 @@ namespace Sfb.App.ViewModel
                                     "Executing CheckStateVM for user: {0}",
                                     _userName));
                                 RunClientAsync(() =>
-                                              client.CheckVirtualMachine(
+                                              client.CheckVirtualMachineAsync(
                                                   new VncProxyServiceMessage()
                                                   {
                                                       Username = _userName,
@@ -431,7 +440,7 @@ namespace Sfb.App.ViewModel
                                     "Executing Keepalive for user: {0}",
                                     _userName));
                                 RunClientAsync(() =>
-                                              client.KeepaliveVirtualMachine(
+                                              client.KeepaliveVirtualMachineAsync(
                                                   new VncProxyServiceMessage()
                                                   {
                                                       Username = _userName,
@@ -476,8 +485,9 @@ namespace Sfb.App.ViewModel
                                       if (!res.Success)
                                       {
                                           var vmProvisioningStatus = res.VmStatus ?? VmProvisioningStatus.None;
-                                          if (vmProvisioningStatus != VmProvisioningStatus.None)
+                                          if (vmProvisioningStatus != VmProvisioningStatus.None && vmProvisioningStatus != VmProvisioningStatus.Error)
                                           {
+                                              _authToken = res.AuthToken;
                                               if (checkStateVMThread == null)
                                                   StartCheckStateVm();
                                           }
@@ -574,6 +584,13 @@ namespace Sfb.App.ViewModel
         {
             ProcessAsyncResult(e, (result) =>
             {
+                if (result.Result.VmStatus == VmProvisioningStatus.Ready && checkStateVMThread != null)
+                {
+                    // VM is ready now, stop checking and connect it
+                    checkStateVMThread.Abort();
+                    checkStateVMThread = null;
+                    Connect(_userName, _courseOid, null, null, _reason);
+                }
             }, true);
         }
         #endregion

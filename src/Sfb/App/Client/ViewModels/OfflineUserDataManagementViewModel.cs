@@ -96,6 +96,7 @@ OnPropertyChanged(() => OfflineUsers);
       selectedUser = value;
       OnPropertyChanged(() => SelectedUser);
       OnPropertyChanged(() => SelectedUserStatus);
+      OnPropertyChanged(() => SelectedUsersCourses);
 
     }
   }
@@ -181,7 +182,7 @@ public List<OrderData> SelectedUsersCourses
 
   var continueDel = StatusDialog.ShowStatusDialog(statusText.ToString(), "Confirm remove User Data", StatusBoxButtons.YesNo, StatusBoxIcons.Question);
 
-  if (continueDel == false)
+  if (continueDel != true)
   {
       Log.Debug("Operation Canceled on user request");
       return;
@@ -635,6 +636,8 @@ public List<OrderData> SelectedUsersCourses
         Log.Debug("Operation Canceled on user request");
         return;
       }
+      NewUserOfflineData_Offline();
+      return;
       }
 
 
@@ -646,7 +649,7 @@ public List<OrderData> SelectedUsersCourses
 
 
     Log.Debug("Checking whether username already exists");
-    if (OfflineUsers.Any(us => us.User.Username == username))
+    if (OfflineUsers.Any(us => us.User.Username.Equals(username, StringComparison.InvariantCultureIgnoreCase)))
     {
       var errorText = new StringBuilder();
       errorText.AppendLine(string.Format("The offline content for the user {0} is already present/activated on this computer.", username));

@@ -28,7 +28,7 @@ namespace Sfb.App.Client.ViewModels
         private string _vmManufacturerPrefix;
 
         // Keep alive thread
-        private readonly CancellationTokenSource _tokenSource;
+        private CancellationTokenSource _tokenSource;
         private CancellationToken _cancellationToken;
 
         // Reference to the VtkApiClient
@@ -45,8 +45,8 @@ namespace Sfb.App.Client.ViewModels
             // Keep alive thread
 
             _tokenSource = new CancellationTokenSource();
-            // The token is captured once, so the keepalive loop and Task.Run both watch the single
-            // source created here.
+            // The token is captured per loop, so the keepalive loop and Task.Run both watch the
+            // source the loop was started with.
             _cancellationToken = _tokenSource.Token;
 
             _keepAlive = null;
@@ -100,6 +100,7 @@ namespace Sfb.App.Client.ViewModels
 
             Log.Debug($"Connection info received {result.Item1}:{result.Item2}, give vm chance to init");
             Connect(result.Item1, result.Item2, result.Item3, result.Item4);
+            StartKeepAlive();
         }
 
         /// <summary>
@@ -113,15 +114,28 @@ namespace Sfb.App.Client.ViewModels
             // Disconnect VM
             vncHelper.Disconnect();
 
+            // A released VM is no longer kept alive; the next Connect starts the keepalive again.
+            if (release && _keepAlive?.IsCompleted == false)
+            {
+                _tokenSource.Cancel();
+            }
+
             // The service is told to disconnect or release only if both prefixes were set by the
             // course overload of Connect; the address-only overload never sets them.
             if (!_vmManufacturerPrefix.IsNullOrEmpty() && !_vmSoftwarePrefix.IsNullOrEmpty())
             {
-                await _vtkApiClient.DisconnectVirtualMachine(_vmSoftwarePrefix, _vmManufacturerPrefix, release);
+                try
+                {
+                    await _vtkApiClient.DisconnectVirtualMachine(_vmSoftwarePrefix, _vmManufacturerPrefix, release);
+                }
+                catch (Exception ex)
+                {
+                    Log.Warn($"Error while Disconnect: {ex.Message}");
+                }
             }
 
 
-            // The callback runs only after the service call has finished.
+            // The callback runs only after the service call has finished or failed.
             if (asyncCallback != null)
             {
                 asyncCallback();
@@ -135,27 +149,34 @@ namespace Sfb.App.Client.ViewModels
         public async void StartKeepAlive()
         {
 
-            // Only one loop is started per instance; later calls await the same task.
-            if (_keepAlive == null)
+            // Only one loop runs at a time; later calls await the same task. A loop that has ended or
+            // was cancelled by a release is replaced by a new one with a new source.
+            if (_keepAlive == null || _keepAlive.IsCompleted || _tokenSource.IsCancellationRequested)
             {
+                if (_keepAlive != null)
+                {
+                    _tokenSource = new CancellationTokenSource();
+                }
+                var cancellationToken = _cancellationToken = _tokenSource.Token;
                 _keepAlive = Task.Run(async () =>
                 {
 
                     while (true)
                     {
-                        _cancellationToken.ThrowIfCancellationRequested();
+                        cancellationToken.ThrowIfCancellationRequested();
                         Log.Trace($"Executing Keepalive for Course: {Controller.SoftwarePrefix} {Controller.PublisherPrefix} User: {Controller.Customer.Principal}");
                         await _vtkApiClient.KeepaliveVirtualMachine(Controller.Customer.Principal, Controller.SoftwarePrefix, Controller.PublisherPrefix);
 
                         // The loop checks cancellation only between calls, so it can take up to
                         // ten seconds plus one service call to stop.
                         Thread.Sleep(10000);
-                        _cancellationToken.ThrowIfCancellationRequested();
+                        cancellationToken.ThrowIfCancellationRequested();
                     }
                     // ReSharper disable once FunctionNeverReturns
-                }, _cancellationToken);
+                }, cancellationToken);
             }
 
+            var tokenSource = _tokenSource;
             try
             {
                 await _keepAlive;
@@ -166,15 +187,14 @@ namespace Sfb.App.Client.ViewModels
             }
             catch (Exception ex)
             {
-                // Any error from the keepalive call ends the loop for good; it is logged, not
-                // retried.
+                // Any error from the keepalive call ends the loop until the next start; it is
+                // logged, not retried.
                 Log.Warn($"Error while Keepalive: {ex.Message} {ex.StackTrace}");
             }
             finally
             {
-                // The source is disposed on every exit, and _keepAlive stays set, so the loop
-                // cannot be started again on this instance.
-                _tokenSource.Dispose();
+                // The loop's source is disposed on every exit; a later start creates a new one.
+                tokenSource.Dispose();
             }
         }
 
