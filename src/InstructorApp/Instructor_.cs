@@ -53,6 +53,11 @@ namespace InstructorApp
         /// </summary>
         private OfflineUserDataManagementView offlineUserDataManagementView;
 
+        /// <summary>
+        /// The ready handler of the last reconnect, removed when the next reconnect starts
+        /// </summary>
+        private EventHandler reconnectVmReady;
+
         #region Implementation of IController
 
         /// <summary>
@@ -1552,6 +1557,8 @@ namespace InstructorApp
                 this.CourseStartViewModel.VirtualMachineReady -= vmReady;
                 this.mainWindow.SidebarControl.SetContentControl(this.VncControlView);
             };
+            this.CourseStartViewModel.VirtualMachineReady -= this.reconnectVmReady;
+            this.reconnectVmReady = vmReady;
             this.CourseStartViewModel.VirtualMachineReady += vmReady;
             this.CourseStartViewModel.ProgressValue = 1;
             this.CourseStartViewModel.ProgressBarMaximumValue = 61;

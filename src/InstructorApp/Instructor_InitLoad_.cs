@@ -29,7 +29,7 @@ namespace InstructorApp
         /// <summary>
         /// Creates the main window and the main view model, copies the native libraries
         /// </summary>
-        /// <returns><c>true</c> if everything is available, <c>false</c> if a runtime download was started, <c>null</c> if the runtime is missing.</returns>
+        /// <returns><c>true</c> if everything is available, <c>false</c> if a runtime download was started, <c>null</c> if the runtime is missing or the main view model could not be created.</returns>
         private bool? InitializeVncLayer()
         {
             this.mainWindow = new MainWindow();
@@ -105,6 +105,8 @@ namespace InstructorApp
                     this.Log.Info("VC++ Runtime not Present, user started download, wait until it is comeplete and exit Application");
                     return false;
                 }
+
+                return null;
             }
 
             this.Log.Info("VC++ Runtine is present everything is OK");
@@ -293,8 +295,8 @@ namespace InstructorApp
 
                     File.Copy(source, destination, true);
 
-                    string source1 = Assembly.GetExecutingAssembly().GetName().Name + ".exe.config";
-                    string destination1 = SWITCH_ARCH_EXECUTABLE_CONFIG;
+                    string source1 = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Assembly.GetExecutingAssembly().GetName().Name + ".exe.config");
+                    string destination1 = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), SWITCH_ARCH_EXECUTABLE_CONFIG);
                     this.Log.Debug($"Copy client config from: {source1} to: {destination1}");
                     File.Copy(source1, destination1, true);
                     if (message)
@@ -388,6 +390,8 @@ namespace InstructorApp
                 wc.Dispose();
                 try
                 {
+                    if (e1.Error != null)
+                        throw e1.Error;
                     Process.Start(Path.Combine(Path.GetTempPath(), file));
                     Instance.ExitApplication(true);
                 }

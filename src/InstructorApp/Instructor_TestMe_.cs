@@ -702,7 +702,10 @@ namespace InstructorApp
             {
                 this.DisplayNextTask();
 
-                this.SendAssignedTaskImages(oid);
+                if (this.AuthMode == UserAuthViewModel.AuthMode.WebCam)
+                {
+                    this.SendAssignedTaskImages(oid);
+                }
             }
             this.Log.TraceEndMethod();
         }
@@ -771,7 +774,7 @@ namespace InstructorApp
                     });
 
                     var time = WebServiceHelper.GetServerTime();
-                    if (time.IsError)
+                    if (time != null && time.IsError)
                     {
                         this.Log.Error($"Server: {time.Exception}: {time.ErrorMessage}");
                     }

@@ -181,7 +181,7 @@ namespace InstructorApp
         private void mainViewModel_Connected(object sender, EventArgs e)
         {
             this.IsDisconnecting = false;
-
+            this.mainViewModel_Disconnected_TryCount = 5;
         }
 
         /// <summary>

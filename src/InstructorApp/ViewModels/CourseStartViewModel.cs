@@ -210,6 +210,11 @@ namespace InstructorApp.ViewModels
                             {
                                 fatalException = true;
                                 Log.Error("The VM was not able to get ready within 2 minutes. This is considered fatal, please contact our Support-Team.");
+                                CallBack(() =>
+                                {
+                                    ConnectionReset();
+                                    HandleVmConnecttionError(ex.Message);
+                                });
                             }
                         }
                         catch (Exception ex)

@@ -741,6 +741,8 @@ namespace InstructorApp.ViewModels
                             this.Log.Debug($"Operation Canceled on user request");
                             return;
                         }
+
+                        this.LoginUser_OfflineUsb(view);
                     }
                     else
                     {
@@ -907,7 +909,7 @@ namespace InstructorApp.ViewModels
                 }
                 catch (MessageSecurityException mse)
                 {
-                    errorMessage = string.Format("Login failed (MSE) because of:\r\n{0}", mse.InnerException.Message);
+                    errorMessage = string.Format("Login failed (MSE) because of:\r\n{0}", (mse.InnerException ?? mse).Message);
                 }
                 catch (SecurityNegotiationException sne)
                 {
@@ -1083,7 +1085,7 @@ namespace InstructorApp.ViewModels
             WebProxy proxy = null;
             if (this.ProxyPort.Length > 0)
             {
-                proxy = new WebProxy(this.registry.ProxyAdress, Convert.ToInt16(this.registry.ProxyPort));
+                proxy = new WebProxy(this.registry.ProxyAdress, Convert.ToInt32(this.registry.ProxyPort));
             }
             else
             {

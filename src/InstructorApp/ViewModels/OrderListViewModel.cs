@@ -743,21 +743,25 @@ namespace InstructorApp.ViewModels
             }
             catch (Exception exception)
             {
-                // The exception is rethrown on the UI thread through CallBack. The final CallBack
-                // below still runs and calls SetData with AccountData as it stands.
+                // The exception is rethrown on the UI thread through CallBack, after the status box
+                // is hidden and refresh is enabled again. The final CallBack below is skipped.
                 CallBack(() =>
                     {
+                        HideStatusBox();
+                        RefreshButtonEnabled = true;
                         throw exception;
                     });
+                return;
             }
 
-            // Only a timeout fills errorMessage. Any other failure reaches the success branch.
+            // Only a timeout fills errorMessage. Any other failure has returned above.
             CallBack(() =>
                 {
                     HideStatusBox();
                     if (errorMessage != String.Empty)
                     {
                         StatusDialog.ShowStatusDialog(errorMessage, "Action Failed");
+                        RefreshButtonEnabled = true;
                     }
                     else
                     {

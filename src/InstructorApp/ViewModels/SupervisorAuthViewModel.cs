@@ -56,6 +56,8 @@ namespace InstructorApp.ViewModels
             message.AppendLine("checks your Credentials");
             parent.ShowStatusBox(message.ToString(), "Checking Credentials of the Supervisor");
             PasswordBox password = param as PasswordBox;
+            // The control belongs to the UI thread, so its value is read here for the worker.
+            string passwordText = password.Password;
             // The wait text has already been passed on as a string, so the builder is emptied and
             // reused to gather the result text shown later.
             message.Clear();
@@ -71,7 +73,7 @@ namespace InstructorApp.ViewModels
                         Log.Debug("Executing webservice call: GetSupervisorAuth");
                         // Runs on the worker thread so the window stays responsive while the wait
                         // box is shown.
-                        WebSupervisor = WebServiceHelper.GetAuthSupervisor(this.supervisor, password.Password, Instructor.Instance.Customer.Principal);
+                        WebSupervisor = WebServiceHelper.GetAuthSupervisor(this.supervisor, passwordText, Instructor.Instance.Customer.Principal);
                     }
                     catch (System.ServiceModel.Security.MessageSecurityException e)
                     {
@@ -80,7 +82,7 @@ namespace InstructorApp.ViewModels
                         BaseViewModel.CallBack(() =>
                         {
                             Log.Error("Could not authenticate Supervisor",e.InnerException);
-                            message.AppendLine("Login Failed. \r\n" + e.InnerException.Message);
+                            message.AppendLine("Login Failed. \r\n" + (e.InnerException ?? e).Message);
                         });
                     }
                     catch (System.ServiceModel.Security.SecurityNegotiationException e)

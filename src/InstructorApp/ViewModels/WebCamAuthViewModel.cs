@@ -47,6 +47,7 @@ namespace InstructorApp.ViewModels
 		private Thread imageUpdateThread;
 		private Thread imageCapturingThread;
 		private bool newFrame;
+		private readonly object lastFrameLock = new object();
 		private const int skipLimit = 150;
 
 		#region Installer constants
@@ -183,7 +184,7 @@ namespace InstructorApp.ViewModels
 		{
 			if (LastFrame != null)
 			{
-				lock (LastFrame)
+				lock (lastFrameLock)
 				{
 					ReferenceImage = (Bitmap)LastFrame.Clone();
 					ReferenceImageSource = ImageSourceHelper.BitmapToBitmapSource(LastFrame);
@@ -366,7 +367,7 @@ namespace InstructorApp.ViewModels
 																																{
 																																	if (LastFrame != null)
 																																	{
-																																		lock (LastFrame)
+																																		lock (lastFrameLock)
 																																		{
 																																			try
 																																			{
@@ -421,9 +422,10 @@ namespace InstructorApp.ViewModels
 			{
 				if (LastFrame != null)
 				{
-					lock (LastFrame)
+					lock (lastFrameLock)
 					{
 						newFrame = true;
+						LastFrame.Dispose();
 						LastFrame = (Bitmap)arg2.Image.Clone();
 						return;
 					}
@@ -617,6 +619,8 @@ namespace InstructorApp.ViewModels
 			StatusDialog.HideStatus();
 			try
 			{
+				if (e.Error != null)
+					throw e.Error;
 				Process.Start(Path.Combine(Path.GetTempPath(), "vcRedist.exe"));
 				if (Controller != null)
 					Controller.ExitApplication(true);
