@@ -336,6 +336,7 @@ namespace Sfb.App.ViewModel
 
         #region Client Helper
 
+        [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
         public bool RunClientAsync( Action callback )
         {
             Func<bool> f = ( ) =>

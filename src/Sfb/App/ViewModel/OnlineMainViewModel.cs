@@ -258,8 +258,9 @@ namespace Sfb.App.ViewModel
 
         /// <summary>
         /// Creates a new VNC Communication Service if there is not one currently running, and
-        /// runs the Async Callback.
+        /// runs the Async Callback, one caller at a time.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public bool RunClientAsync(Action callback)
         {
             Func<bool> task = () =>
