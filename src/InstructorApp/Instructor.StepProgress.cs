@@ -36,7 +36,7 @@ namespace InstructorApp
             }
 
             this.Log.Debug($"Set Progress status to Achieved");
-            taskOrder.ProgressStatus = Status.Achieved;
+            taskOrder.ProgressStatus = Status.Done;
             taskOrder.TimeStamp = DateTime.UtcNow;
             taskOrder.Start = start;
             taskOrder.End = DateTime.UtcNow;
@@ -65,7 +65,7 @@ namespace InstructorApp
             }
 
             this.Log.Debug($"Set Progress status to Started");
-            taskOrder.ProgressStatus = Status.Started;
+            taskOrder.ProgressStatus = Status.InProgress;
             taskOrder.TimeStamp = DateTime.UtcNow;
             order.LastStep = taskOrder;
             OfflineUserDataHelper.SaveUserData(this.OfflineUserData);

@@ -133,7 +133,7 @@ namespace InstructorApp
             #endregion
 
             #region connect to hosted VM
-            VmAllocationReason vmReason = VmAllocationReason.Unkown;
+            VmAllocationReason vmReason = VmAllocationReason.None;
             if (this.mainWindow.SidebarControl.ModeSwitcher.CurrentMode == InstructorMode.FreePlay)
             {
                 vmReason = VmAllocationReason.FreePlay;

@@ -840,7 +840,7 @@ namespace InstructorApp
         /// <returns>BaseContentViewModel.</returns>
         private BaseContentViewModel ResetProgressStep(BaseContentViewModel parent)
         {
-            parent.Status = Status.NotStarted;
+            parent.Status = Status.Open;
 
             foreach (BaseContentViewModel child in parent.ContentChildren)
             {

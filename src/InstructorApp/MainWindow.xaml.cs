@@ -62,22 +62,22 @@ namespace InstructorApp {
 		}
 
 		public void Init() {
-			// A mode the order leaves null is shown as Suppressed.
-			SideBarControl.ModeSwitcher.SetModeState(InstructorMode.Guide,
-                Instructor.Instance.Order.GuideMe ?? FunctionStatus.Suppressed);
+			// A mode the order leaves null is shown as Hidden.
+			SideBarControl.ModeSwitcher.SetModeState(InstructorMode.GuideMe,
+                Instructor.Instance.Order.GuideMe ?? FunctionStatus.Hidden);
 
-			SideBarControl.ModeSwitcher.SetModeState(InstructorMode.Freeplay,
-                Instructor.Instance.Order.Freeplay ?? FunctionStatus.Suppressed);
+			SideBarControl.ModeSwitcher.SetModeState(InstructorMode.FreePlay,
+                Instructor.Instance.Order.Freeplay ?? FunctionStatus.Hidden);
 
             SideBarControl.ModeSwitcher.SetModeState(InstructorMode.QuizMe,
-                Instructor.Instance.Order.QuizMe ?? FunctionStatus.Suppressed);
+                Instructor.Instance.Order.QuizMe ?? FunctionStatus.Hidden);
 
             SideBarControl.ModeSwitcher.SetModeState(InstructorMode.TestMe,
-                Instructor.Instance.Order.TestMe ?? FunctionStatus.Suppressed);
+                Instructor.Instance.Order.TestMe ?? FunctionStatus.Hidden);
 
             // Course content is bound and shown only when guided mode is Available. In every other
             // case the sidebar shows a placeholder text.
-            if (Instructor.Instance.Order.GuideMe == FunctionStatus.Available) {
+            if (Instructor.Instance.Order.GuideMe == FunctionStatus.Enabled) {
                 try
                 {
                     SideBarControl.CourseContent.DataContext = Instructor.Instance.ContentCourseViewModel;
@@ -203,7 +203,7 @@ namespace InstructorApp {
 		}
 
 		private void SideBarControlContentControl_MenuItemSelected(object sender, CourseContentControl.SelectedItemChangedEventArgs e) {
-			SideBarControl.ModeSwitcher.ChangeMode(InstructorMode.Guide, e.SelectedItem);
+			SideBarControl.ModeSwitcher.ChangeMode(InstructorMode.GuideMe, e.SelectedItem);
 		}
 
 		/// <summary>

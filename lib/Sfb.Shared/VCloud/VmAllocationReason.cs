@@ -11,11 +11,6 @@ namespace Sfb.VCloud
         None,
 
         /// <summary>
-        /// The same reason as <see cref="None"/>.
-        /// </summary>
-        Unkown = None,
-
-        /// <summary>
         /// The learner's own machine.
         /// </summary>
         PrimaryStudent,

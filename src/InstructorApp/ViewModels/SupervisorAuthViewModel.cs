@@ -158,7 +158,7 @@ namespace InstructorApp.ViewModels
                                 new UserAuthViewModel.UserAuthenticatedEventArgs()
                                 {
                                     WebSupervisor = WebSupervisor,
-                                    AuthMode = AuthMode.MANUALLY,
+                                    AuthMode = AuthMode.Supervisor,
                                 });
 
                             // The name and password are cleared after success so the next

@@ -199,7 +199,7 @@ namespace InstructorApp.ViewModels
 
 		private void BeginTest()
 		{
-			OnUserAuthenticated(new UserAuthenticatedEventArgs() { AuthMode = AuthMode.CreateAccount });
+			OnUserAuthenticated(new UserAuthenticatedEventArgs() { AuthMode = AuthMode.WebCam });
 			UserDetailsConfirmed = false;
 		}
 

@@ -24,7 +24,7 @@ namespace Sfb.Client.Tests.Offline
 
         private static StepProgressData Step(int oid, int minutes, DateTime? end = null)
         {
-            return new StepProgressData { StepOid = oid, TrainingOid = 7, ProgressStatus = Status.Started, TimeStamp = Now.AddMinutes(minutes), End = end };
+            return new StepProgressData { StepOid = oid, TrainingOid = 7, ProgressStatus = Status.InProgress, TimeStamp = Now.AddMinutes(minutes), End = end };
         }
 
         private static OrderData Order(int trainingOid, params StepProgressData[] steps)

@@ -68,19 +68,9 @@ namespace CommonWPFLib.ModelView.ViewModels
             Supervisor,
 
             /// <summary>
-            /// The same as <see cref="Supervisor"/>.
-            /// </summary>
-            MANUALLY = Supervisor,
-
-            /// <summary>
             /// The webcam took a reference picture and watches the test.
             /// </summary>
-            WebCam,
-
-            /// <summary>
-            /// The same as <see cref="WebCam"/>.
-            /// </summary>
-            CreateAccount = WebCam
+            WebCam
         }
 
         /// <summary>

@@ -11,11 +11,6 @@ namespace CommonLib.Enums
         Enabled,
 
         /// <summary>
-        /// The same state as <see cref="Enabled"/>.
-        /// </summary>
-        Available = Enabled,
-
-        /// <summary>
         /// The function is shown but cannot be used.
         /// </summary>
         Disabled,
@@ -23,11 +18,6 @@ namespace CommonLib.Enums
         /// <summary>
         /// The function is not shown.
         /// </summary>
-        Hidden,
-
-        /// <summary>
-        /// The same state as <see cref="Hidden"/>.
-        /// </summary>
-        Suppressed = Hidden
+        Hidden
     }
 }

@@ -11,19 +11,9 @@ namespace CommonLib.Enums
         GuideMe,
 
         /// <summary>
-        /// The same mode as <see cref="GuideMe"/>.
-        /// </summary>
-        Guide = GuideMe,
-
-        /// <summary>
         /// Free work on the virtual machine.
         /// </summary>
         FreePlay,
-
-        /// <summary>
-        /// The same mode as <see cref="FreePlay"/>.
-        /// </summary>
-        Freeplay = FreePlay,
 
         /// <summary>
         /// The test.

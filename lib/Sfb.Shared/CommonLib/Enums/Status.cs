@@ -11,28 +11,13 @@ namespace CommonLib.Enums
         Open,
 
         /// <summary>
-        /// The same state as <see cref="Open"/>.
-        /// </summary>
-        NotStarted = Open,
-
-        /// <summary>
         /// Begun, not finished.
         /// </summary>
         InProgress,
 
         /// <summary>
-        /// The same state as <see cref="InProgress"/>.
-        /// </summary>
-        Started = InProgress,
-
-        /// <summary>
         /// Finished.
         /// </summary>
-        Done,
-
-        /// <summary>
-        /// The same state as <see cref="Done"/>.
-        /// </summary>
-        Achieved = Done
+        Done
     }
 }
