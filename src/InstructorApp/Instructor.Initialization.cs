@@ -120,7 +120,7 @@ namespace InstructorApp
         /// <param name="file">The library name.</param>
         private void LoadLib(string target, string file)
         {
-            var libDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Lib_FOLDER_LOCATION, target);
+            var libDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), LIB_FOLDER_LOCATION, target);
             var library = Directory.GetFiles(libDirectory)
                 .Select(f => new FileInfo(f))
                 .Where(f => f.Name.StartsWith(file + ".dll"))
@@ -135,7 +135,7 @@ namespace InstructorApp
         /// <param name="file">The library name.</param>
         private static void CopyLib(string target, string file)
         {
-            var libDirectory = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Lib_FOLDER_LOCATION, target));
+            var libDirectory = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), LIB_FOLDER_LOCATION, target));
             var source = Directory.GetFiles(libDirectory.FullName)
                 .Select(f => new FileInfo(f))
                 .Where(f => f.Name.StartsWith(file + ".dll"))
@@ -211,7 +211,7 @@ namespace InstructorApp
         private const string x64VlcFile = "vlc-3.0.21-win64.exe";
         private const string x32VlcFile = "vlc-3.0.21-win32.exe";
         private const string vlcLibDll = @"\libvlc.dll";
-        private const string Lib_FOLDER_LOCATION = "Lib";
+        private const string LIB_FOLDER_LOCATION = "Lib";
 
         private bool vlcAvailable = false;
         private bool vlcX64Available = false;
@@ -288,7 +288,7 @@ namespace InstructorApp
                 {
                     this.Log.Info($"Architecture Switch needed");
 
-                    string source = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Lib_FOLDER_LOCATION, LIB_X32_ARCHITECTURE, SWITCH_ARCH_EXECUTABLE);
+                    string source = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), LIB_FOLDER_LOCATION, LIB_X32_ARCHITECTURE, SWITCH_ARCH_EXECUTABLE);
                     string destination = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), SWITCH_ARCH_EXECUTABLE);
 
                     this.Log.Debug($"Copy loader application from: {source} to: {destination}");

@@ -213,7 +213,7 @@ namespace InstructorApp.ViewModels
                                 CallBack(() =>
                                 {
                                     ConnectionReset();
-                                    HandleVmConnecttionError(ex.Message);
+                                    HandleVmConnectionError(ex.Message);
                                 });
                             }
                         }
@@ -223,7 +223,7 @@ namespace InstructorApp.ViewModels
                             CallBack(() =>
                             {
                                 ConnectionReset();
-                                HandleVmConnecttionError(ex.Message);
+                                HandleVmConnectionError(ex.Message);
                                 fatalException = true;
                             });
                         }
@@ -261,7 +261,7 @@ namespace InstructorApp.ViewModels
                 if (e.Value1 != null)
                     HandleTrainingSystemBusyError(e.Value1);
                 else
-                    HandleVmConnecttionError(e.Value1);
+                    HandleVmConnectionError(e.Value1);
             });
         }
         
@@ -563,7 +563,7 @@ namespace InstructorApp.ViewModels
             ConnectionFailed?.Invoke(this, EventArgs.Empty);
         }
 
-        private void HandleVmConnecttionError(string errorMessage)
+        private void HandleVmConnectionError(string errorMessage)
         {
             if (errorMessage != null)
                 StatusDialog.ShowStatusDialog(new StringBuilder()

@@ -1163,13 +1163,13 @@ namespace InstructorApp.ViewModels
             }
         }
 
-        private bool isCurrentCourseAvaiable;
+        private bool isCurrentCourseAvailable;
         public bool IsCurrentCourseAvailable
         {
-            get { return isCurrentCourseAvaiable; }
+            get { return isCurrentCourseAvailable; }
             set
             {
-                isCurrentCourseAvaiable = value;
+                isCurrentCourseAvailable = value;
                 OnPropertyChanged(() => IsCurrentCourseAvailable);
             }
         }

@@ -125,16 +125,16 @@ namespace Sfb.App.Client
                 // Show Messagebox also from non UI Thread
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
                 {
-                    ShowUnhandeledException(e);
+                    ShowUnhandledException(e);
                 }, System.Windows.Threading.DispatcherPriority.Normal);
             }
         }
 
-        public static void ShowUnhandeledException(DispatcherUnhandledExceptionEventArgs e)
+        public static void ShowUnhandledException(DispatcherUnhandledExceptionEventArgs e)
         {
             e.Handled = true;
             var stb = new StringBuilder();
-            var caprion = string.Empty;
+            var caption = string.Empty;
             var service = (e.Exception as FaultException<ExceptionDetail>)?.Detail;
             var type = service != null;
 
@@ -168,16 +168,16 @@ namespace Sfb.App.Client
             else
                 err = "Application";
 
-            caprion = $"{err} Error: ";
+            caption = $"{err} Error: ";
             stb.AppendLine("An Error occurred in the " + err);
 
             if (mes != null && mes.Exists)
             {
-                caprion += mes.Title;
+                caption += mes.Title;
                 stb.AppendLine(mes.Description);
             }
             else
-                caprion = caprion + exception.GetType();
+                caption = caption + exception.GetType();
 
             if (mes == null || !mes.Exists || mes.ShowSendErrorDialog)
             {
@@ -224,13 +224,13 @@ namespace Sfb.App.Client
                 stb.Append("Do you want to continue?");
 
                 var result = StatusDialog.ShowErrorDialog(e.Exception, stb.ToString(),
-                    caprion, CommonWPFLib.ModelView.StatusDialog.StatusBoxButtons.YesNo, InstructorApp.Instructor.Instance);
+                    caption, CommonWPFLib.ModelView.StatusDialog.StatusBoxButtons.YesNo, InstructorApp.Instructor.Instance);
 
                 if (result ==  false)
                     Current.Shutdown();
             }
             else
-                StatusDialog.ShowStatusDialog(stb.ToString(), caprion,
+                StatusDialog.ShowStatusDialog(stb.ToString(), caption,
                     CommonWPFLib.ModelView.StatusDialog.StatusBoxButtons.Ok, CommonWPFLib.ModelView.StatusDialog.StatusBoxIcons.Error);
         }
     }

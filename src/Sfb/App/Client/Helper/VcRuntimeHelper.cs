@@ -67,12 +67,12 @@ namespace Sfb.App.Client.Helper
 				vcDownloadUrl = vcDownloadUrlX64;
 			}
 
-			INSTALLSTATE vcSTate = MsiQueryProductState(vcProdCode);
-			if (vcSTate == INSTALLSTATE.INSTALLSTATE_UNKNOWN)
+			INSTALLSTATE vcState = MsiQueryProductState(vcProdCode);
+			if (vcState == INSTALLSTATE.INSTALLSTATE_UNKNOWN)
 			{
 				return HandleMissingVcRuntime(vcProdUrl, vcDownloadUrl, false);
 			}
-			else if (vcSTate != INSTALLSTATE.INSTALLSTATE_DEFAULT)
+			else if (vcState != INSTALLSTATE.INSTALLSTATE_DEFAULT)
 			{
 				return HandleMissingVcRuntime(vcProdUrl, vcDownloadUrl, true);
 			}
