@@ -295,10 +295,10 @@ namespace InstructorApp
 
                     File.Copy(source, destination, true);
 
-                    string source1 = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Assembly.GetExecutingAssembly().GetName().Name + ".exe.config");
-                    string destination1 = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), SWITCH_ARCH_EXECUTABLE_CONFIG);
-                    this.Log.Debug($"Copy client config from: {source1} to: {destination1}");
-                    File.Copy(source1, destination1, true);
+                    string configSource = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Assembly.GetExecutingAssembly().GetName().Name + ".exe.config");
+                    string configDestination = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), SWITCH_ARCH_EXECUTABLE_CONFIG);
+                    this.Log.Debug($"Copy client config from: {configSource} to: {configDestination}");
+                    File.Copy(configSource, configDestination, true);
                     if (message)
                         StatusDialog.ShowStatusDialog("For save changes and take there effects, Client need to restart.", "Restart needed!", StatusBoxButtons.Ok, StatusBoxIcons.Information);
                     Restart(SWITCH_ARCH_EXECUTABLE);
@@ -405,11 +405,11 @@ namespace InstructorApp
 
         private static void Restart(string archExecutable)
         {
-            ProcessStartInfo Info = new ProcessStartInfo();
-            Info.FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), archExecutable);
-            Info.WorkingDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
-            Info.UseShellExecute = true;
-            Process.Start(Info);
+            ProcessStartInfo startInfo = new ProcessStartInfo();
+            startInfo.FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), archExecutable);
+            startInfo.WorkingDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
+            startInfo.UseShellExecute = true;
+            Process.Start(startInfo);
             Application.Current.Shutdown();
         }
     }

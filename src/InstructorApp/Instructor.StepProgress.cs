@@ -28,18 +28,18 @@ namespace InstructorApp
             }
 
             this.Log.Debug($"Searching Step Progress Definition for Oid: {oid}");
-            var taskOrder = order.TrainingProgress.Find(sd => sd.StepOid == oid);
-            if (taskOrder == null)
+            var stepProgress = order.TrainingProgress.Find(sd => sd.StepOid == oid);
+            if (stepProgress == null)
             {
-                taskOrder = new StepProgressData { StepOid = oid, TrainingOid = order.Training.TrainingOid};
-                order.TrainingProgress.Add(taskOrder);
+                stepProgress = new StepProgressData { StepOid = oid, TrainingOid = order.Training.TrainingOid};
+                order.TrainingProgress.Add(stepProgress);
             }
 
             this.Log.Debug($"Set Progress status to Achieved");
-            taskOrder.ProgressStatus = Status.Done;
-            taskOrder.TimeStamp = DateTime.UtcNow;
-            taskOrder.Start = start;
-            taskOrder.End = DateTime.UtcNow;
+            stepProgress.ProgressStatus = Status.Done;
+            stepProgress.TimeStamp = DateTime.UtcNow;
+            stepProgress.Start = start;
+            stepProgress.End = DateTime.UtcNow;
             OfflineUserDataHelper.SaveUserData(this.OfflineUserData);
         }
 
@@ -57,17 +57,17 @@ namespace InstructorApp
             }
 
             this.Log.Debug($"Searching Step Progress Definition for Oid: {oid}");
-            var taskOrder = order.TrainingProgress.Find(sd => sd.StepOid == oid);
-            if (taskOrder == null)
+            var stepProgress = order.TrainingProgress.Find(sd => sd.StepOid == oid);
+            if (stepProgress == null)
             {
-                taskOrder = new StepProgressData { StepOid = oid, TrainingOid = order.Training.TrainingOid };
-                order.TrainingProgress.Add(taskOrder);
+                stepProgress = new StepProgressData { StepOid = oid, TrainingOid = order.Training.TrainingOid };
+                order.TrainingProgress.Add(stepProgress);
             }
 
             this.Log.Debug($"Set Progress status to Started");
-            taskOrder.ProgressStatus = Status.InProgress;
-            taskOrder.TimeStamp = DateTime.UtcNow;
-            order.LastStep = taskOrder;
+            stepProgress.ProgressStatus = Status.InProgress;
+            stepProgress.TimeStamp = DateTime.UtcNow;
+            order.LastStep = stepProgress;
             OfflineUserDataHelper.SaveUserData(this.OfflineUserData);
         }
     }

@@ -314,7 +314,7 @@ namespace Sfb.Shared.RfbUtil
             return (b[0] << 24) | (b[1] << 16) | (b[2] << 8) | b[3];
         }
 
-        private static string ReadReason(Stream input)
+        private static string ReadString(Stream input)
         {
             return Encoding.UTF8.GetString(Read(input, ReadS32(input)));
         }
@@ -440,7 +440,7 @@ namespace Sfb.Shared.RfbUtil
             var types = Read(input, input.ReadByte());
             if (types.Length == 0)
             {
-                throw new IOException("The server refused the connection: " + ReadReason(input));
+                throw new IOException("The server refused the connection: " + ReadString(input));
             }
 
             var type = Array.IndexOf(types, (byte)1) >= 0 ? (byte)1 : Array.IndexOf(types, (byte)2) >= 0 ? (byte)2 : throw new IOException("No supported security type");
@@ -453,7 +453,7 @@ namespace Sfb.Shared.RfbUtil
 
             if (ReadS32(input) != 0)
             {
-                throw new IOException("Authentication failed: " + ReadReason(input));
+                throw new IOException("Authentication failed: " + ReadString(input));
             }
 
             net.WriteByte((byte)(p.IsShared ? 1 : 0));
@@ -461,7 +461,7 @@ namespace Sfb.Shared.RfbUtil
             this.FrameBufferHeight = ReadU16(input);
             this.UpdateCount = 0;
             Read(input, 16);
-            ReadReason(input);
+            ReadString(input);
 
             // 32 bits a pixel, depth 24, little endian, true colour, 8 bits a colour: red at 16, green at 8, blue at 0.
             net.Write(new byte[] { 0, 0, 0, 0, 32, 24, 0, 1, 0, 255, 0, 255, 0, 255, 16, 8, 0, 0, 0, 0 }, 0, 20);

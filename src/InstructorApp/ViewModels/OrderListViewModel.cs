@@ -698,7 +698,7 @@ namespace InstructorApp.ViewModels
             Log.Debug("Loading Order List, Offline mode active: " + IsOfflineMode);
             // The list is loaded on a background thread while the status box shows. Each loader
             // hides the box and applies results through CallBack on the UI thread.
-            var guiThread = new Thread(
+            var loadOrderListThread = new Thread(
             () =>
             {
                 // USB mode is only checked inside offline mode, so USB loading also needs
@@ -721,7 +721,7 @@ namespace InstructorApp.ViewModels
             }
             )
             { IsBackground = true, Name = "LoadOrderListThread" };
-            guiThread.Start();
+            loadOrderListThread.Start();
             ShowStatusBox("List of available trainings\r\nis currently being loaded", "Loading training Data");
         }
 

@@ -205,11 +205,11 @@ namespace InstructorApp.ViewModels
 
 		private bool CanExecuteBeginTest()
 		{
-			var USParent = parent as UserAuthViewModel;
+			var userAuthParent = parent as UserAuthViewModel;
 
 			if (ReferenceImage != null && UserDetailsConfirmed)
 			{
-				if (USParent != null && USParent.CheckUserDataComplete())
+				if (userAuthParent != null && userAuthParent.CheckUserDataComplete())
 					return true;
 			}
 
@@ -416,7 +416,7 @@ namespace InstructorApp.ViewModels
 			Log.TraceEndMethod();
 		}
 
-		void frameSource_NewFrame(IFrameSource arg1, Frame arg2, double arg3)
+		void frameSource_NewFrame(IFrameSource frameSource, Frame frame, double fps)
 		{
 			try
 			{
@@ -426,11 +426,11 @@ namespace InstructorApp.ViewModels
 					{
 						newFrame = true;
 						LastFrame.Dispose();
-						LastFrame = (Bitmap)arg2.Image.Clone();
+						LastFrame = (Bitmap)frame.Image.Clone();
 						return;
 					}
 				}
-				LastFrame = (Bitmap)arg2.Image.Clone();
+				LastFrame = (Bitmap)frame.Image.Clone();
 			}
 			catch (Exception e)
 			{

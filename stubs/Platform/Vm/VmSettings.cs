@@ -67,18 +67,18 @@ namespace Sfb.Stubs.Platform.Vm
         /// <returns>The settings.</returns>
         public static VmSettings FromAppSettings()
         {
-            var s = new VmSettings();
-            var a = ConfigurationManager.AppSettings;
-            s.VncHost = a["Vm.VncHost"] ?? s.VncHost;
-            s.VncPort = a["Vm.VncPort"] != null ? int.Parse(a["Vm.VncPort"]) : s.VncPort;
-            s.VncPassword = a["Vm.VncPassword"];
-            s.Encoding = a["Vm.Encoding"] != null ? int.Parse(a["Vm.Encoding"]) : s.Encoding;
-            s.UseCursorRemotely = a["Vm.UseCursorRemotely"] != null && bool.Parse(a["Vm.UseCursorRemotely"]);
-            s.VncProxyUrl = a["Vm.VncProxyUrl"] ?? s.VncProxyUrl;
-            s.GatewayHost = a["Vm.GatewayHost"] ?? s.GatewayHost;
-            s.GatewayPort = a["Vm.GatewayPort"] != null ? int.Parse(a["Vm.GatewayPort"]) : s.GatewayPort;
-            s.VtkApiUrl = a["Vm.VtkApiUrl"] ?? s.VtkApiUrl;
-            return s;
+            var settings = new VmSettings();
+            var appSettings = ConfigurationManager.AppSettings;
+            settings.VncHost = appSettings["Vm.VncHost"] ?? settings.VncHost;
+            settings.VncPort = appSettings["Vm.VncPort"] != null ? int.Parse(appSettings["Vm.VncPort"]) : settings.VncPort;
+            settings.VncPassword = appSettings["Vm.VncPassword"];
+            settings.Encoding = appSettings["Vm.Encoding"] != null ? int.Parse(appSettings["Vm.Encoding"]) : settings.Encoding;
+            settings.UseCursorRemotely = appSettings["Vm.UseCursorRemotely"] != null && bool.Parse(appSettings["Vm.UseCursorRemotely"]);
+            settings.VncProxyUrl = appSettings["Vm.VncProxyUrl"] ?? settings.VncProxyUrl;
+            settings.GatewayHost = appSettings["Vm.GatewayHost"] ?? settings.GatewayHost;
+            settings.GatewayPort = appSettings["Vm.GatewayPort"] != null ? int.Parse(appSettings["Vm.GatewayPort"]) : settings.GatewayPort;
+            settings.VtkApiUrl = appSettings["Vm.VtkApiUrl"] ?? settings.VtkApiUrl;
+            return settings;
         }
     }
 }

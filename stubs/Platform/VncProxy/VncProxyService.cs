@@ -93,7 +93,7 @@ namespace Sfb.Stubs.Platform.VncProxy
         {
             lock (this.allocations)
             {
-                this.Find(message);
+                this.CheckAllocation(message);
                 if (message.ReleaseVm)
                 {
                     this.allocations.Remove(message.AuthToken);
@@ -108,7 +108,7 @@ namespace Sfb.Stubs.Platform.VncProxy
         {
             lock (this.allocations)
             {
-                this.Find(message);
+                this.CheckAllocation(message);
             }
 
             return new VncProxyServiceMessage { Success = true, Username = message.Username, AuthToken = message.AuthToken };
@@ -119,7 +119,7 @@ namespace Sfb.Stubs.Platform.VncProxy
         {
             lock (this.allocations)
             {
-                this.Find(message);
+                this.CheckAllocation(message);
             }
 
             return new VncProxyServiceMessage { Success = true, Username = message.Username, AuthToken = message.AuthToken, VmStatus = VmProvisioningStatus.Ready };
@@ -139,7 +139,7 @@ namespace Sfb.Stubs.Platform.VncProxy
             }
         }
 
-        private void Find(VncProxyServiceMessage message)
+        private void CheckAllocation(VncProxyServiceMessage message)
         {
             this.Expire();
             if (message.AuthToken == null || !this.allocations.TryGetValue(message.AuthToken, out var allocation) || allocation.UserName != message.Username)

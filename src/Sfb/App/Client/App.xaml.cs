@@ -135,30 +135,30 @@ namespace Sfb.App.Client
             e.Handled = true;
             var stb = new StringBuilder();
             var caption = string.Empty;
-            var service = (e.Exception as FaultException<ExceptionDetail>)?.Detail;
-            var type = service != null;
+            var faultDetail = (e.Exception as FaultException<ExceptionDetail>)?.Detail;
+            var isServiceFault = faultDetail != null;
 
-            var ex = type ? Type.GetType(service.Type) : null;
+            var exceptionType = isServiceFault ? Type.GetType(faultDetail.Type) : null;
 
-            if (ex == null && service?.InnerException != null)
-                ex = Type.GetType(service.InnerException.Type);
+            if (exceptionType == null && faultDetail?.InnerException != null)
+                exceptionType = Type.GetType(faultDetail.InnerException.Type);
 
-            var exception = (ex?.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(ex) as Exception : null) ?? e.Exception;
+            var exception = (exceptionType?.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(exceptionType) as Exception : null) ?? e.Exception;
 
-            ExceptionMessage mes = null;
+            ExceptionMessage exceptionMessage = null;
 
             try
             {
-                mes = new ExceptionMessage
+                exceptionMessage = new ExceptionMessage
                 {
                     ExceptionName = exception.GetType().FullName
                 };
 
-                mes = WebServiceHelper.GetExceptionMessage(mes);
+                exceptionMessage = WebServiceHelper.GetExceptionMessage(exceptionMessage);
             }
             catch
             {
-                mes = null;
+                exceptionMessage = null;
             }
 
             string err;
@@ -171,15 +171,15 @@ namespace Sfb.App.Client
             caption = $"{err} Error: ";
             stb.AppendLine("An Error occurred in the " + err);
 
-            if (mes != null && mes.Exists)
+            if (exceptionMessage != null && exceptionMessage.Exists)
             {
-                caption += mes.Title;
-                stb.AppendLine(mes.Description);
+                caption += exceptionMessage.Title;
+                stb.AppendLine(exceptionMessage.Description);
             }
             else
                 caption = caption + exception.GetType();
 
-            if (mes == null || !mes.Exists || mes.ShowSendErrorDialog)
+            if (exceptionMessage == null || !exceptionMessage.Exists || exceptionMessage.ShowSendErrorDialog)
             {
                 stb.AppendLine();
                 stb.AppendLine("This error occurs cause there seems to be a malfunction in the application.");
@@ -191,19 +191,19 @@ namespace Sfb.App.Client
                 }
 
                 stb.AppendLine();
-                ExceptionDetail ia;  
+                ExceptionDetail innerDetail;  
 
-                if (type)
+                if (isServiceFault)
                 {
                     stb.AppendLine("Server Fault is occured");
-                    stb.AppendLine("Server Error: " + service.Type);
-                    stb.AppendLine("Server Message: " + service.Message);
+                    stb.AppendLine("Server Error: " + faultDetail.Type);
+                    stb.AppendLine("Server Message: " + faultDetail.Message);
                     stb.AppendLine();
 
-                    for (ia = service.InnerException; ia != null; ia = ia.InnerException)
+                    for (innerDetail = faultDetail.InnerException; innerDetail != null; innerDetail = innerDetail.InnerException)
                     {
-                        stb.AppendLine($"InnerException: {ia.Type}");
-                        stb.AppendLine($"Message: {ia.Message}");
+                        stb.AppendLine($"InnerException: {innerDetail.Type}");
+                        stb.AppendLine($"Message: {innerDetail.Message}");
                         stb.AppendLine();
                     }
                 }
@@ -213,10 +213,10 @@ namespace Sfb.App.Client
                     stb.AppendLine("Message: " + exception.Message);
                     stb.AppendLine();
 
-                    for (Exception inn = exception.InnerException; inn != null; inn = inn.InnerException)
+                    for (Exception inner = exception.InnerException; inner != null; inner = inner.InnerException)
                     {
-                        stb.AppendLine($"InnerException: {inn.GetType()}");
-                        stb.AppendLine($"Message: {inn.Message}");
+                        stb.AppendLine($"InnerException: {inner.GetType()}");
+                        stb.AppendLine($"Message: {inner.Message}");
                         stb.AppendLine();
                     }
                 }

@@ -339,7 +339,7 @@ namespace Sfb.App.ViewModel
         [System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
         public bool RunClientAsync( Action callback )
         {
-            Func<bool> f = ( ) =>
+            Func<bool> ensureClient = ( ) =>
             {
 
                 if ( client != null )
@@ -382,7 +382,7 @@ namespace Sfb.App.ViewModel
 
             try
             {
-                var res = f();
+                var res = ensureClient();
                 if (res && callback != null)
                 {
                     callback();
@@ -393,7 +393,7 @@ namespace Sfb.App.ViewModel
             {
                 Log.Warn(string.Format("FirstChance Exception: {0}, Message: {1}", e.GetType().Name, e.Message));
 
-                var res = f();
+                var res = ensureClient();
                 if (res && callback != null)
                 {
                     callback();

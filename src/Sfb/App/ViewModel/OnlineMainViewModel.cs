@@ -263,7 +263,7 @@ namespace Sfb.App.ViewModel
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public bool RunClientAsync(Action callback)
         {
-            Func<bool> task = () =>
+            Func<bool> ensureClient = () =>
             {
                 if (client != null)
                 {
@@ -311,7 +311,7 @@ namespace Sfb.App.ViewModel
 
             try
             {
-                var result = task();
+                var result = ensureClient();
                 if (result && callback != null)
                     callback(); //run async callback
                 return result;
@@ -320,7 +320,7 @@ namespace Sfb.App.ViewModel
             {
                 Log.Warn(string.Format("FirstChance Exception: {0}, Message: {1}",
                     ex.GetType().Name, ex.Message));
-                var result = task();  //retry once
+                var result = ensureClient();  //retry once
                 if (result && callback != null)
                     callback(); //run async callback
                 return result;

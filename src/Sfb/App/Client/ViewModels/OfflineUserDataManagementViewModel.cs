@@ -628,9 +628,9 @@ public List<OrderData> SelectedUsersCourses
 
       if (pwview.ShowDialog() != true)
       {
-      StringBuilder statText1 = new StringBuilder();
-      statText1.AppendLine("The authentication request has been aborted by the user.");
-      var continueCancel = StatusDialog.ShowStatusDialog(statText1.ToString(), "Authentication request cancelled", StatusBoxButtons.YesNo, StatusBoxIcons.Question);
+      StringBuilder cancelText = new StringBuilder();
+      cancelText.AppendLine("The authentication request has been aborted by the user.");
+      var continueCancel = StatusDialog.ShowStatusDialog(cancelText.ToString(), "Authentication request cancelled", StatusBoxButtons.YesNo, StatusBoxIcons.Question);
       if (continueCancel == true)
       {
         Log.Debug("Operation Canceled on user request");
@@ -698,15 +698,15 @@ public List<OrderData> SelectedUsersCourses
 
     OfflineDataFileHelper.SaveOfflineData(exportrequest, saveFileDialog.FileName);
 
-    var statText2 = new StringBuilder();
-    statText2.AppendLine("The authentication request file has been successfully created. It has been stored at:");
-    statText2.AppendLine(saveFileDialog.FileName);
-    statText2.AppendLine("Please send this file via email to support@offline-support.example");
-    statText2.AppendLine();
-    statText2.AppendLine("You will shortly receive a synchronistation file from Jalvino which has to be imported via the \"Import\" button.");
+    var requestCreatedText = new StringBuilder();
+    requestCreatedText.AppendLine("The authentication request file has been successfully created. It has been stored at:");
+    requestCreatedText.AppendLine(saveFileDialog.FileName);
+    requestCreatedText.AppendLine("Please send this file via email to support@offline-support.example");
+    requestCreatedText.AppendLine();
+    requestCreatedText.AppendLine("You will shortly receive a synchronistation file from Jalvino which has to be imported via the \"Import\" button.");
 
 
-    StatusDialog.ShowStatusDialog(statText2.ToString(), "Authentication request successfully created", StatusBoxButtons.OK, StatusBoxIcons.Info);
+    StatusDialog.ShowStatusDialog(requestCreatedText.ToString(), "Authentication request successfully created", StatusBoxButtons.OK, StatusBoxIcons.Info);
 
 
     LoadOfflineUsers();
@@ -986,40 +986,40 @@ public List<OrderData> SelectedUsersCourses
     OfflineUsers.Clear();
 
     Log.Debug("Checking Users Directory");
-    string[] usoffsettings;
+    string[] userFiles;
     try
     {
-      usoffsettings = OfflineUserDataHelper.CheckUserOfflineFiles();
+      userFiles = OfflineUserDataHelper.CheckUserOfflineFiles();
     }
     catch (Exception e)
     {
       Log.Error("Error while enumerating OfflineUsers", null, e);
-      usoffsettings = null;
+      userFiles = null;
     }
 
-    if (usoffsettings == null)
+    if (userFiles == null)
     {
       Log.Error("No User Files were Loaded, Abort");
       return;
     }
 
 
-    foreach (var uf in usoffsettings)
+    foreach (var userFile in userFiles)
     {
-      if (!File.Exists(uf))
+      if (!File.Exists(userFile))
       {
-        Log.Warn(string.Format("User File: {0} does not exists any more", uf));
+        Log.Warn(string.Format("User File: {0} does not exists any more", userFile));
         continue;
       }
 
         OfflineData offData;
         try
         {
-          offData = OfflineDataFileHelper.LoadOfflineData<OfflineData>(uf, false);
+          offData = OfflineDataFileHelper.LoadOfflineData<OfflineData>(userFile, false);
         }
         catch (Exception e)
         {
-        throw new InvalidDataException(string.Format("Could not load user Data from User: {0}, userdata is corrupted", OfflineUserDataHelper.ParseUserNameFromFileName(Path.GetFileName(uf))), e);
+        throw new InvalidDataException(string.Format("Could not load user Data from User: {0}, userdata is corrupted", OfflineUserDataHelper.ParseUserNameFromFileName(Path.GetFileName(userFile))), e);
       }
       try
         {
