@@ -269,7 +269,7 @@ namespace InstructorApp
         {
             try
             {
-                CommonWPFLib.Helper.MediaHelperVlc mediaHelper = new CommonWPFLib.Helper.MediaHelperVlc(path);
+                new CommonWPFLib.Helper.MediaHelperVlc(path);
                 return true;
             }
             catch

@@ -532,8 +532,7 @@ namespace InstructorApp.ViewModels
         /// </summary>
         public virtual void OnLoggedIn()
         {
-            var args = EventArgs.Empty;
-            this.LoggedIn?.Invoke(this, args);
+            this.LoggedIn?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -819,8 +818,6 @@ namespace InstructorApp.ViewModels
         private static DTOCustomer ComposeCustomerDto(OfflineData userData)
         {
             var customerDto = new DTOCustomer();
-
-            customerDto = new DTOCustomer();
             customerDto.FirstName = userData.User.Firstname;
             customerDto.Principal = userData.User.Username;
             customerDto.Surname = userData.User.Surname;

@@ -19,7 +19,6 @@ using Sfb.Shared.Offline;
 using Sfb.Shared.Offline.Content;
 using Sfb.Shared.Offline.Helper;
 using Sfb.Shared.Policy;
-using CommonLib.Enums;
 using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
@@ -27,7 +26,6 @@ using System.Windows;
 using System.IO;
 using System.Windows.Media;
 using System.Windows.Documents;
-using CommonWPFLib.Windows;
 using System.Configuration;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -1004,7 +1002,7 @@ namespace InstructorApp.ViewModels
                 try
                 {
                     Log.Debug("Checking Offline Data");
-                    OfflineContentDataHelper.CheckOfflineContent(CurrentlySelectedOrder.CourseOid ?? (Int32)(-1),
+                    OfflineContentDataHelper.CheckOfflineContent(CurrentlySelectedOrder.CourseOid ?? -1,
                         CurrentlySelectedOrder.CourseTitle,
                         folderPath);
                 }

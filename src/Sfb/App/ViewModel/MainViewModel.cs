@@ -13,8 +13,6 @@ using Sfb.Shared.VncProxy;
 using System.Text;
 using CommonWPFLib.ModelView.Helper;
 using System.Windows.Input;
-using System.Windows.Interop;
-using System.Threading;
 using System.Windows.Forms;
 using Sfb.Shared.Common;
 using Sfb.Shared.VesselTraining;
