@@ -434,16 +434,16 @@ public List<OrderData> SelectedUsersCourses
   {
     while (true)
     {
-      using (PasswordEnterAndChangeView pewnd = new PasswordEnterAndChangeView { Owner = Owner })
+      using (PasswordEnterAndChangeView passwordView = new PasswordEnterAndChangeView { Owner = Owner })
       {
         if (string.IsNullOrWhiteSpace(description))
-          pewnd.ViewModel.Description = "Please enter password for import Package";
+          passwordView.ViewModel.Description = "Please enter password for import Package";
         else
-          pewnd.ViewModel.Description = description;
+          passwordView.ViewModel.Description = description;
 
-        pewnd.ViewModel.IsPasswordChanging = false;
+        passwordView.ViewModel.IsPasswordChanging = false;
 
-        if (pewnd.ShowDialog() != true)
+        if (passwordView.ShowDialog() != true)
         {
           StringBuilder statusText = new StringBuilder();
           statusText.AppendLine("You have canceled password check procedure");
@@ -459,7 +459,7 @@ public List<OrderData> SelectedUsersCourses
         }
         else
         {
-          if (pewnd.ViewModel.Password != offlineData.User.Password)
+          if (passwordView.ViewModel.Password != offlineData.User.Password)
           {
             var statusText = new StringBuilder();
             statusText.AppendLine("Password you have provided does not match a password of Offline Data Package");
@@ -496,11 +496,11 @@ public List<OrderData> SelectedUsersCourses
 
     while (true)
     {
-      using (PasswordEnterAndChangeView pewnd = new PasswordEnterAndChangeView {Owner = Owner})
+      using (PasswordEnterAndChangeView passwordView = new PasswordEnterAndChangeView {Owner = Owner})
       {
-        pewnd.ViewModel.IsPasswordChanging = true;
+        passwordView.ViewModel.IsPasswordChanging = true;
 
-        if (pewnd.ShowDialog() != true)
+        if (passwordView.ShowDialog() != true)
         {
           statusText.Clear();
           statusText.AppendLine("You have canceled password changing");
@@ -516,7 +516,7 @@ public List<OrderData> SelectedUsersCourses
         }
         else
         {
-          if (pewnd.ViewModel.Password != offlineData.User.Password)
+          if (passwordView.ViewModel.Password != offlineData.User.Password)
           {
             statusText = new StringBuilder();
             statusText.AppendLine("Password you have provided does not match a password of Offline Data Package");
@@ -529,7 +529,7 @@ public List<OrderData> SelectedUsersCourses
           }
 
           Log.Debug("Password cuccessfully canceled");
-          offlineData.User.Password = pewnd.ViewModel.PasswordNew;
+          offlineData.User.Password = passwordView.ViewModel.PasswordNew;
           return true;
 
         }
@@ -620,13 +620,13 @@ public List<OrderData> SelectedUsersCourses
 
     string username = null;string password = null;
 
-    using (PasswordEnterAndChangeView pwview = new PasswordEnterAndChangeView {Owner = Owner})
+    using (PasswordEnterAndChangeView passwordView = new PasswordEnterAndChangeView {Owner = Owner})
     {
-      pwview.ViewModel.IsPasswordChanging = false;
-      pwview.ViewModel.IsCredentialsEntering = true;
-      pwview.ViewModel.Description = "Please enter your Username and Password";
+      passwordView.ViewModel.IsPasswordChanging = false;
+      passwordView.ViewModel.IsCredentialsEntering = true;
+      passwordView.ViewModel.Description = "Please enter your Username and Password";
 
-      if (pwview.ShowDialog() != true)
+      if (passwordView.ShowDialog() != true)
       {
       StringBuilder cancelText = new StringBuilder();
       cancelText.AppendLine("The authentication request has been aborted by the user.");
@@ -641,8 +641,8 @@ public List<OrderData> SelectedUsersCourses
       }
 
 
-      username = pwview.ViewModel.Username;
-      password = pwview.ViewModel.Password;
+      username = passwordView.ViewModel.Username;
+      password = passwordView.ViewModel.Password;
 
     }
 
